@@ -17,7 +17,8 @@ namespace RiverStrike
         Flying,
         Paused,
         Lost,
-        Complete
+        Complete,
+        Menu
     }
 
     public sealed class RiverRegion

@@ -3,6 +3,13 @@ using UnityEngine;
 
 namespace RiverStrike
 {
+    /// <summary>Obstacle kinds that RiverFlightObstacles.Contact reports: 1 terrain, 2 island peak,
+    /// 3 tall tree, 4 a high obstacle such as a rock or a shore structure.</summary>
+    public static class RiverTileModel
+    {
+        public const int RegionStructure = 4;
+    }
+
     // Bakes tree and rock meshes into footprints within the flight altitude band.
     public sealed class RiverFlightObstacles : MonoBehaviour
     {

@@ -197,7 +197,7 @@ var velocity=weatherParticles.velocityOverLifetime;velocity.enabled=true;velocit
 weatherParticles.useAutoRandomSeed=false;weatherParticles.randomSeed=1526;}
 // Every reconfigure clears the live particles, so a change of quality or region starts fresh.
 weatherParticles.Stop(true,ParticleSystemStopBehavior.StopEmittingAndClear);
-bool enabled=Settings.weatherEnabled&&Region.weather!=RiverWeather.None;
+bool enabled=Settings.weatherEnabled&&Region.weather!=RiverWeather.Clear;
 weatherParticles.gameObject.SetActive(enabled);if(!enabled)return;
 bool snow=Region.weather==RiverWeather.Snow;var main2=weatherParticles.main;
 main2.maxParticles=Settings.quality==0?180:320;

@@ -29,10 +29,11 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>Ends this scene and starts a new one on the same data folder, like a restart.</summary>
-    protected RiverGame Restart()
+    protected RiverGame Restart(Action whileStopped = null)
     {
         StandIn.Quit();
         StandIn.Reset();
+        whileStopped?.Invoke();
         return Start();
     }
 

@@ -107,7 +107,7 @@ public static class JsonUtility {
         resolver.Modifiers.Add(info => {
             if (info.Kind != JsonTypeInfoKind.Object) return;
             for (int i = info.Properties.Count - 1; i >= 0; i--)
-                if (info.Properties[i].AttributeProvider is not FieldInfo f || !f.IsPublic || f.IsStatic || f.IsInitOnly || f.IsNotSerialized)
+                if (info.Properties[i].AttributeProvider is not FieldInfo f || !f.IsPublic || f.IsStatic || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)))
                     info.Properties.RemoveAt(i);
         });
         return new JsonSerializerOptions { IncludeFields = true, WriteIndented = indented, TypeInfoResolver = resolver,
@@ -122,7 +122,7 @@ public static class JsonUtility {
     public static void FromJsonOverwrite(string json, object target) {
         object read = FromJsonAs(json, target.GetType());
         foreach (var f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-            if (!f.IsInitOnly && !f.IsNotSerialized) f.SetValue(target, f.GetValue(read));
+            if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute))) f.SetValue(target, f.GetValue(read));
     }
     static object FromJsonAs(string json, Type type) {
         try { return JsonSerializer.Deserialize(json, type, plain); }

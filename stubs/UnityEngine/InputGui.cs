@@ -23,8 +23,11 @@ public static class Input {
     static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
     static readonly List<(KeyCode key, bool press, bool once)> queued = new List<(KeyCode, bool, bool)>();
     static readonly HashSet<KeyCode> releaseNext = new HashSet<KeyCode>();
-    internal static Vector3? nextMouse; internal static bool? nextButton; internal static bool releaseMouse;
-    static bool button, buttonDown, buttonUp, releaseButtonNext;
+    /// <summary>Mouse events wait in line, one taken a frame, so a press, a move and a release are
+    /// seen in turn.</summary>
+    static readonly Queue<(Vector3 position, bool? button)> mouseEvents = new Queue<(Vector3, bool?)>();
+    static bool button, buttonDown, buttonUp;
+    internal static void QueueMouse(Vector3 position, bool? pressed) => mouseEvents.Enqueue((position, pressed));
     internal static void Queue(KeyCode key, bool press, bool once) => queued.Add((key, press, once));
     internal static void BeginFrame() {
         down.Clear(); up.Clear(); buttonDown = buttonUp = false;
@@ -35,19 +38,15 @@ public static class Input {
             else if (held.Remove(key)) up.Add(key);
         }
         queued.Clear();
-        if (releaseButtonNext) { releaseButtonNext = false; if (button) { button = false; buttonUp = true; } }
-        if (nextMouse.HasValue) { mousePosition = nextMouse.Value; nextMouse = null; }
-        if (nextButton.HasValue) {
-            if (nextButton.Value && !button) buttonDown = true;
-            if (!nextButton.Value && button) buttonUp = true;
-            button = nextButton.Value; nextButton = null;
+        if (mouseEvents.Count > 0) {
+            var (position, pressed) = mouseEvents.Dequeue();
+            mousePosition = position;
+            if (pressed.HasValue) { buttonDown = pressed.Value && !button; buttonUp = !pressed.Value && button; button = pressed.Value; }
         }
-        if (releaseMouse) { releaseMouse = false; releaseButtonNext = true; }
     }
-    internal static void EndFrame() { }
     internal static void Reset() {
         held.Clear(); down.Clear(); up.Clear(); queued.Clear(); releaseNext.Clear();
-        nextMouse = null; nextButton = null; releaseMouse = releaseButtonNext = button = buttonDown = buttonUp = false;
+        mouseEvents.Clear(); button = buttonDown = buttonUp = false;
         mousePosition = Vector3.zero;
     }
     public static bool GetKey(KeyCode key) => held.Contains(key);

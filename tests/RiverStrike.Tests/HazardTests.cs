@@ -53,5 +53,31 @@ public class HazardTests : SceneTest
         Assert.Equal(FlightState.Flying, Game.State);
         Assert.Equal(3, Game.Lives);
     }
+
+    /// <summary>Each hazard costs an airframe with its own notice: a flight restored at the given
+    /// level, distance and x flies on, steering right for the given frames, slowing when asked. An x
+    /// over land is moved to safe water with a short shield, as RestoreFlight does.</summary>
+    [Theory]
+    [InlineData(1, 382f, 15.03f, 0, false, "Ada kayalığına çarptın")]
+    [InlineData(41, 300f, 60f, 0, false, "Yüksek ağaca çarptın")]
+    [InlineData(1, 640f, 8.12f, 40, false, "Yüksek engele çarptın")]
+    [InlineData(1, 660f, -20.87f, 0, false, "Tank topu patlaması")]
+    [InlineData(1, 141f, -5.92f, 0, true, "Düşman ateşi")]
+    public void EachHazardHasItsOwnNotice(int level, float z, float x, int steer, bool slow, string notice)
+    {
+        Start();
+        Assert.True(Game.StartDeveloperLevel(level));
+        var snapshot = Game.CaptureFlight();
+        snapshot.position = new Vector3(x, 7f, z);
+        snapshot.route = z - snapshot.offset;
+        Assert.True(Game.RestoreFlight(snapshot));
+        if (slow) StandIn.Hold(KeyCode.S);
+        StandIn.Hold(KeyCode.D);
+        Frames(steer);
+        StandIn.Release(KeyCode.D);
+        Frames(400, () => Game.Lives < 3);
+        Assert.Equal(2, Game.Lives);
+        Assert.Equal(notice, Game.Notice);
+    }
 }
 }

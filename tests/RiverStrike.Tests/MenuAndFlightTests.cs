@@ -57,6 +57,12 @@ public class MenuAndFlightTests : SceneTest
         Assert.Equal(FlightState.Flying, Game.State);
         StandIn.Focus(false);
         Assert.Equal(FlightState.Paused, Game.State);
+        StandIn.Focus(true);
+        Press(KeyCode.Escape);
+        Game.AutoPilot = true;
+        Application.runInBackground = true;
+        StandIn.Focus(false);
+        Assert.Equal(FlightState.Flying, Game.State);
     }
 
     [Fact]

@@ -26,11 +26,11 @@ public static class Input {
     /// <summary>Mouse events wait in line, one taken a frame, so a press, a move and a release are
     /// seen in turn.</summary>
     static readonly Queue<(Vector3 position, bool? button)> mouseEvents = new Queue<(Vector3, bool?)>();
-    static bool button, buttonDown, buttonUp;
+    static bool button, buttonDown;
     internal static void QueueMouse(Vector3 position, bool? pressed) => mouseEvents.Enqueue((position, pressed));
     internal static void Queue(KeyCode key, bool press, bool once) => queued.Add((key, press, once));
     internal static void BeginFrame() {
-        down.Clear(); up.Clear(); buttonDown = buttonUp = false;
+        down.Clear(); up.Clear(); buttonDown = false;
         foreach (var k in releaseNext) if (held.Remove(k)) up.Add(k);
         releaseNext.Clear();
         foreach (var (key, press, once) in queued) {
@@ -41,12 +41,12 @@ public static class Input {
         if (mouseEvents.Count > 0) {
             var (position, pressed) = mouseEvents.Dequeue();
             mousePosition = position;
-            if (pressed.HasValue) { buttonDown = pressed.Value && !button; buttonUp = !pressed.Value && button; button = pressed.Value; }
+            if (pressed.HasValue) { buttonDown = pressed.Value && !button; button = pressed.Value; }
         }
     }
     internal static void Reset() {
         held.Clear(); down.Clear(); up.Clear(); queued.Clear(); releaseNext.Clear();
-        mouseEvents.Clear(); button = buttonDown = buttonUp = false;
+        mouseEvents.Clear(); button = buttonDown = false;
         mousePosition = Vector3.zero;
     }
     public static bool GetKey(KeyCode key) => held.Contains(key);
@@ -62,7 +62,6 @@ public static class Input {
     public static Vector3 mousePosition { get; private set; }
     public static bool GetMouseButton(int index) => index == 0 && button;
     public static bool GetMouseButtonDown(int index) => index == 0 && buttonDown;
-    public static bool GetMouseButtonUp(int index) => index == 0 && buttonUp;
     /// <summary>No touch screen here: the mobile preview reads the mouse.</summary>
     public static int touchCount => 0;
     public static Touch GetTouch(int index) => throw new ArgumentOutOfRangeException(nameof(index));

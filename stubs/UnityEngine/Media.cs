@@ -22,8 +22,7 @@ public sealed class AudioSource : Behaviour {
     public float volume { get; set; } = 1f;
     public float pitch { get; set; } = 1f;
     public int timeSamples { get; set; }
-    public bool isPlaying { get; private set; }
-    public bool isPaused { get; private set; }
+    bool isPlaying, isPaused;
     public void Play() { isPlaying = true; isPaused = false; timeSamples = 0; }
     public void Stop() { isPlaying = false; isPaused = false; }
     public void Pause() { if (isPlaying) { isPlaying = false; isPaused = true; } }
@@ -58,11 +57,10 @@ public sealed class ParticleSystem : Component {
     public EmissionModule emission { get; } = new EmissionModule();
     public bool useAutoRandomSeed { get; set; } = true;
     public uint randomSeed { get; set; }
-    public bool isPlaying { get; private set; }
     /// <summary>No particles are simulated without a renderer.</summary>
     public int particleCount => 0;
-    public void Play() => isPlaying = true;
-    public void Stop(bool withChildren, ParticleSystemStopBehavior behavior) => isPlaying = false;
+    public void Play() { }
+    public void Stop(bool withChildren, ParticleSystemStopBehavior behavior) { }
     public int GetParticles(Particle[] particles) => 0;
     public void SetParticles(Particle[] particles, int size) { }
     internal override void AfterClone() => throw new NotSupportedException("Particle systems are not cloned here");

@@ -40,7 +40,7 @@ public sealed class Mesh : Object {
         get => submeshes.Count;
         set { while (submeshes.Count < value) submeshes.Add(new int[0]); if (submeshes.Count > value) submeshes.RemoveRange(value, submeshes.Count - value); }
     }
-    public int[] GetTriangles(int submesh) => isReadable ? (int[])submeshes[submesh].Clone() : new int[0];
+    internal int[] GetTriangles(int submesh) => isReadable ? (int[])submeshes[submesh].Clone() : new int[0];
     public void SetVertices(List<Vector3> list) => points = list.ToArray();
     public void SetTriangles(List<int> list, int submesh) { submeshes[submesh] = list.ToArray(); RecalculateBounds(); }
     /// <summary>No lighting is computed here, so normals are not kept.</summary>
@@ -194,8 +194,7 @@ public class Texture : Object { }
 public sealed class Texture2D : Texture {
     static Texture2D white;
     public static Texture2D whiteTexture => white ? white : white = new Texture2D(4, 4);
-    public int width { get; } public int height { get; }
-    public Texture2D(int width, int height) { this.width = width; this.height = height; }
+    public Texture2D(int width, int height) { }
     public void SetPixel(int x, int y, Color color) { }
     public void Apply() { }
 }
@@ -221,7 +220,6 @@ public sealed class Camera : Behaviour {
     public float fieldOfView { get; set; } = 60f;
     public bool orthographic { get; set; }
     public float orthographicSize { get; set; } = 5f;
-    public float nearClipPlane { get; set; } = .3f;
     public float farClipPlane { get; set; } = 1000f;
     public int cullingMask { get; set; } = -1;
     public Color backgroundColor { get; set; }
@@ -241,7 +239,7 @@ public sealed class Camera : Behaviour {
     }
     public void CopyFrom(Camera other) {
         fieldOfView = other.fieldOfView; orthographic = other.orthographic; orthographicSize = other.orthographicSize;
-        nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; cullingMask = other.cullingMask;
+        farClipPlane = other.farClipPlane; cullingMask = other.cullingMask;
         backgroundColor = other.backgroundColor; rect = other.rect;
         transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
     }

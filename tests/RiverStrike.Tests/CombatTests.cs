@@ -48,6 +48,30 @@ public class CombatTests : SceneTest
     }
 
     [Fact]
+    public void TheBridgeTankCanBeShotFromItsBank()
+    {
+        Start();
+        Press(KeyCode.Return);
+        Game.DeveloperInvulnerable = true;
+        var tank = Targets("Bridge road tank")[0];
+        float bridge = Game.Mission.Bridge;
+        Game.JumpTo(bridge - 240f);
+        // Fly up along the tank's own bank; in the last 70 before the bridge, turn toward it and fire.
+        for (int i = 0; i < 900 && tank; i++)
+        {
+            bool left = tank.position.x < RiverRoute.Center(bridge);
+            float ahead = Game.Distance + 40f, bank = RiverRoute.Center(ahead) + (left ? -1 : 1) * (RiverRoute.Width(ahead) - 3f);
+            foreach (var key in new[] { KeyCode.A, KeyCode.D, KeyCode.Space }) StandIn.Release(key);
+            if (bridge - Game.Distance < 70f) { StandIn.Hold(left ? KeyCode.A : KeyCode.D); StandIn.Hold(KeyCode.Space); }
+            else if (Mathf.Abs(bank - Game.Player.position.x) > .5f) StandIn.Hold(bank > Game.Player.position.x ? KeyCode.D : KeyCode.A);
+            if (bridge - Game.Distance < 25f) Game.JumpTo(bridge - 70f);
+            StandIn.Frame();
+        }
+        Assert.False(tank);
+        Assert.Equal(150, Game.Score);
+    }
+
+    [Fact]
     public void BombsClearTheBlastAndBreakTheBridgeInRange()
     {
         Start();

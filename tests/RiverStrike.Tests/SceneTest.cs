@@ -66,7 +66,7 @@ public abstract class SceneTest : IDisposable
     {
         for (int i = 0; i < frames && !done(); i++)
         {
-            if (fire && target && target.position.z - Game.Distance < 25f) Game.JumpTo(target.position.z - 50f);
+            if (fire && target && target.position.z - Game.Distance < 25f) Game.JumpTo(target.position.z - 100f);
             float dx = target.position.x - Game.Player.position.x;
             StandIn.Release(KeyCode.A); StandIn.Release(KeyCode.D);
             if (dx > .4f) StandIn.Hold(KeyCode.D); else if (dx < -.4f) StandIn.Hold(KeyCode.A);

@@ -122,7 +122,7 @@ public partial class RiverGame : MonoBehaviour {
     }
     void SpawnLandmarks() {
         reeds.Clear();
-        RiverEnvironment env = landscapes != null && landscapes.Length > MissionIndex
+        RiverEnvironment env = landscapes != null && landscapes.Length > MissionIndex && landscapes[MissionIndex]
             ? landscapes[MissionIndex].GetComponent<RiverEnvironment>() : null;
         if (!env) return;
         for (int step = 0; step < 8; step++) {

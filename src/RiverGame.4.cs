@@ -292,7 +292,7 @@ namespace RiverStrike
             visual.localPosition = Vector3.zero;
             visual.localRotation = Quaternion.identity;
             // Mobile uses a fixed 2.15 scale for the aircraft.
-            visual.localScale = Vector3.one * (RiverMobile.Active ? 2.15f : ShoreGrace);
+            visual.localScale = Vector3.one * (RiverMobile.Active ? 2.15f : 1.5f);
             flightEffects = visual.gameObject.AddComponent<RiverAircraftEffects>();
             lowFlightShadow = player.gameObject.AddComponent<RiverLowFlightShadow>();
             SpawnMissionTargets();
@@ -376,7 +376,7 @@ namespace RiverStrike
                 lr.SetPositions(new[]
                 {
                     new Vector3(side * 0.5f, 0.08f, -1),
-                    new Vector3(side * ShoreGrace, 0.08f, -4),
+                    new Vector3(side * 1.5f, 0.08f, -4),
                     new Vector3(side * 2.5f, 0.08f, -8)
                 });
             }

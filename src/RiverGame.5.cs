@@ -148,8 +148,8 @@ if(copy.HasProperty("_Color"))copy.SetColor("_Color",tint);
 if(copy.HasProperty("_Snow"))copy.SetFloat("_Snow",r.snow);
 }
 }
-// This loop does not skip null entries in landscapes, unlike the loop above it.
 foreach(var landscape in landscapes){
+if(!landscape)continue;
 var environment=landscape.GetComponent<RiverEnvironment>();
 if(!environment)continue;
 foreach(var group in landscape.GetComponentsInChildren<LODGroup>(true)){
@@ -171,7 +171,7 @@ RenderSettings.fog=true;RenderSettings.fogMode=FogMode.Linear;RenderSettings.fog
 // Region 5 uses fog that is closer and denser: 110 to 340 here, against 150 to 460 in other
 // regions.
 RenderSettings.fogStartDistance=RegionIndex==5?110:150;RenderSettings.fogEndDistance=RegionIndex==5?340:460;
-if(regionSun){regionSun.color=r.sun;regionSun.intensity=r.weather==RiverWeather.Rain?NarrowShotSpacing:1.05f;
+if(regionSun){regionSun.color=r.sun;regionSun.intensity=r.weather==RiverWeather.Rain?.85f:1.05f;
 // The sun turns 21 degrees of yaw per region. Region 9 gets a lower elevation of 28 degrees.
 regionSun.transform.rotation=Quaternion.Euler(RegionIndex==9?28:48,RegionIndex*21+25,0);}
 flightCamera.backgroundColor=r.sky;
@@ -220,7 +220,7 @@ void RegionLandmarks() {
 regionRenderers.Clear();
 int region=RegionIndex;
 // Regions 0, 1, 2, 5 and 9 have no landmarks.
-if(region==0||region==1||region==2||region==5||region==9)return;
+if(region==0||region==1||region==2||region==5||region==9||!landscapes[MissionIndex])return;
 var environment=landscapes[MissionIndex].GetComponent<RiverEnvironment>();
 var mat=BiomeCopy(environment.rockMaterial);int count=12;
 for(int i=0;i<count;i++){
@@ -345,7 +345,7 @@ public void StartCampaign(){SaveFlight();runActive=false;CampaignLevel=1;Mission
 public void NextMission(){
 // After level 100 the campaign wraps back to mission 0.
 if(CampaignLevel>=100){SelectMission(0);Begin();return;}
-if(MissionIndex<2){SelectMission(MissionIndex+1);Begin();}
+if(SelectLevel(CampaignLevel+1))Begin();
 }
 void CompleteMission(){
 AddScore(1500);Settings.scores[MissionIndex]=Mathf.Max(Settings.scores[MissionIndex],Score-missionStartScore);

@@ -33,7 +33,7 @@ public partial class RiverGame:MonoBehaviour {
     void StartStream(){
         ClearStream();
         streamTemplate=landscapes[0].GetComponent<RiverEnvironment>();
-        foreach(var landscape in landscapes)landscape.SetActive(false);
+        foreach(var landscape in landscapes)if(landscape)landscape.SetActive(false);
         // Sectors are 140 units long and aligned to multiples of 140; startup builds from the
         // sector holding Distance-180 up to Distance+700. For Distance 500 the first start is
         // floor(320/140)*140 = 280, so sectors 280..1120 are built, each run through all three

@@ -264,7 +264,7 @@ namespace RiverStrike {
             for (int side = -2; side <= 2; side++) {
                 // Five parallel capsules, at −2 to +2 times the spacing, offset along the local z
                 // axis.
-                Vector2 offset = new Vector2(0f, side * (RiverMobile.Active ? ShoreGrace : NarrowShotSpacing));
+                Vector2 offset = new Vector2(0f, side * (RiverMobile.Active ? 1.5f : .85f));
                 Vector2 a = from - offset, c = to - offset;
                 best = Mathf.Min(best, EnemyCoreHitTime(a, c, b));
             }

@@ -362,7 +362,7 @@ public partial class RiverGame : MonoBehaviour {
     void SpawnHouses() {
         if (!houseModel) return;
         float start = RiverRoute.FromLegacyZ(620 + MissionIndex * 110, CampaignLevel);
-        RiverEnvironment sceneEnvironment = landscapes != null && landscapes.Length > MissionIndex ? landscapes[MissionIndex].GetComponent<RiverEnvironment>() : null;
+        RiverEnvironment sceneEnvironment = landscapes != null && landscapes.Length > MissionIndex && landscapes[MissionIndex] ? landscapes[MissionIndex].GetComponent<RiverEnvironment>() : null;
         for (int i = 0; i < 3; i++) {
             // Cottages sit 18 units outside the left bank, every 23 units along the river, with
             // every other one pushed 9 further out.

@@ -7,7 +7,7 @@ namespace RiverStrike
     {
         public static float Fog(int level, float distance)
         {
-            if (level <= 30) return 0;
+            if (level <= 30 || distance < 180) return 0;
             // Fog repeats every 360 units, starting at 180. It rises over 60, holds, then fades
             // between 130 and 200.
             float q = Mathf.Repeat(distance - 180, 360);

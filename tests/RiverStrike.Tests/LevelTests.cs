@@ -37,5 +37,15 @@ public class LevelTests : SceneTest
         Assert.True(Game.Distance > distance + 15f);
         Assert.Contains("002 / 100 · TUR 1 · Zümrüt Orman", Screen);
     }
+
+    [Fact]
+    public void NextMissionFliesTheNextLevel()
+    {
+        Start();
+        Assert.True(Game.StartDeveloperLevel(4));
+        Game.NextMission();
+        Assert.Equal(5, Game.CampaignLevel);
+        Assert.Equal(FlightState.Flying, Game.State);
+    }
 }
 }

@@ -103,6 +103,10 @@ public class RulesTests
         Assert.False(RiverRoute.Safe(RiverRoute.Center(100) + RiverRoute.Width(100) - 1f, 100));
         float island = 422f; // level 1 has one island, midway between 330 and its end less 300, moved back 13
         Assert.False(RiverRoute.Safe(RiverRoute.Center(island), island));
+        RiverRoute.Profile = 1; // the fixed layouts that Generate builds from: islands keep off the bridge
+        Assert.True(RiverRoute.Island(RiverRoute.Center(RiverRoute.BridgeZ), RiverRoute.BridgeZ) < -.1f);
+        RiverRoute.Profile = 2; // and lie inside the course (legacy z 1100 maps to 605)
+        Assert.False(RiverRoute.Safe(RiverRoute.Center(605), 605));
     }
 
     [Fact]

@@ -51,6 +51,17 @@ public class WeatherTests : SceneTest
     }
 
     [Fact]
+    public void ARegionAppliesWhenALandscapeIsMissing()
+    {
+        Start();
+        Game.landscapes[2] = null;
+        Assert.True(Game.StartDeveloperLevel(33));
+        Assert.Equal(RiverRegion.All[3].sky, Game.flightCamera.backgroundColor);
+        Frames(30);
+        Assert.Equal(FlightState.Flying, Game.State);
+    }
+
+    [Fact]
     public void TheNextRegionsColoursBlendInOnARegionChange()
     {
         Start();

@@ -188,9 +188,10 @@ namespace RiverStrike
                 }
                 return best;
             }
-            foreach (float legacyZ in Islands[Mathf.Clamp(Profile, 0, 2)])
+            int layout = Mathf.Clamp(Profile, 0, 2);
+            foreach (float legacyZ in Islands[layout])
             {
-                float iz = FromLegacyZ(legacyZ, Mathf.Clamp(Profile, 0, 2) + 1);
+                float iz = FromLegacyZ(legacyZ, layout + 1);
                 float u = (x - Center(iz)) / 8.2f, v = (z - iz) / 43f, d = 1 - u*u - v*v;
                 best = Mathf.Max(best, d*8f - 1.2f + Noise(x, z)*.6f);
             }

@@ -30,9 +30,9 @@ namespace RiverStrike
             Debug.Log("RIVER_BENCH_OPT_IN " + (index >= 0));
             if (index >= 0 && index + 1 < args.Length)
             {
-                var h = new GameObject("Verification session");
-                var b = h.AddComponent<RiverBenchmark>();
-                b.output = args[index + 1];
+                var host = new GameObject("Verification session");
+                var benchmark = host.AddComponent<RiverBenchmark>();
+                benchmark.output = args[index + 1];
             }
         }
         System.Collections.IEnumerator Start()

@@ -45,7 +45,7 @@ namespace RiverStrike
                 new Vector3(screen.x, Screen.height - screen.y, 0));
             // The arrow points toward the side where the river centre projects.
             float direction = game.flightCamera.WorldToScreenPoint(riverCenter).x < screen.x ? -1 : 1;
-            Rect rest = LabelRect(point, bounds, size, left, right, bomb);
+            Rect labelArea = LabelRect(point, bounds, size, left, right, bomb);
             if (text == null)
                 text = new GUIStyle
                 {
@@ -63,13 +63,13 @@ namespace RiverStrike
                 : game.L("NEHRE DÖN", "RETURN TO RIVER");
             Color baseColor = GUI.color;
             GUI.color = new Color(.015f, .035f, .045f, .78f);
-            GUI.DrawTexture(rest, Texture2D.whiteTexture);
+            GUI.DrawTexture(labelArea, Texture2D.whiteTexture);
             GUI.color = Color.white;
             text.normal.textColor = color;
-            GUI.Label(new Rect(rest.x + 20f * size, rest.y, rest.width - 40f * size, rest.height),
+            GUI.Label(new Rect(labelArea.x + 20f * size, labelArea.y, labelArea.width - 40f * size, labelArea.height),
                       label, text);
-            Vector2 arrowCenter = new Vector2(rest.center.x + direction * (rest.width * .5f - 11f * size),
-                                              rest.center.y);
+            Vector2 arrowCenter = new Vector2(labelArea.center.x + direction * (labelArea.width * .5f - 11f * size),
+                                              labelArea.center.y);
             // A larger dark arrow is drawn first and acts as an outline behind the coloured one.
             Arrow(arrowCenter, direction, size + size * .25f, new Color(.01f, .025f, .03f, .95f));
             Arrow(arrowCenter, direction, size, color);

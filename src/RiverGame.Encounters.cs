@@ -166,8 +166,8 @@ void SpawnBalloons() {
 if (CampaignLevel <= 1) return;
 int count = CampaignLevel >= 8 ? 2 : 1;
 // Balloons that would fall within 240 units of the level end are skipped.
-for (int i = 0; i < count; i++) { float zz = 520 + i * 400; if (zz >= RiverRoute.LegacyEndFor(CampaignLevel) - 240) break;
-float z = RiverRoute.FromLegacyZ(zz, CampaignLevel);
+for (int i = 0; i < count; i++) { float legacyZ = 520 + i * 400; if (legacyZ >= RiverRoute.LegacyEndFor(CampaignLevel) - 240) break;
+float z = RiverRoute.FromLegacyZ(legacyZ, CampaignLevel);
 int side = (CampaignLevel + i) % 2 == 0 ? -1 : 1;
 float x = RiverRoute.Center(z) + side * (RiverRoute.Width(z) + 5);
 GameObject go = RiverBalloonVisual.Create(targetsRoot, new Vector3(x, 7, z), amber, marking, metal);

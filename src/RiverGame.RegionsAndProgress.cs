@@ -199,10 +199,10 @@ weatherParticles.useAutoRandomSeed=false;weatherParticles.randomSeed=1526;}
 weatherParticles.Stop(true,ParticleSystemStopBehavior.StopEmittingAndClear);
 bool enabled=Settings.weatherEnabled&&Region.weather!=RiverWeather.Clear;
 weatherParticles.gameObject.SetActive(enabled);if(!enabled)return;
-bool snow=Region.weather==RiverWeather.Snow;var main2=weatherParticles.main;
-main2.maxParticles=Settings.quality==0?180:320;
-main2.startLifetime=snow?6:2.5f;main2.startSpeed=0;main2.startSize=snow?.55f:.24f;
-main2.startColor=snow?new Color(.95f,.98f,1,.7f):new Color(.66f,.83f,.93f,.38f);
+bool snow=Region.weather==RiverWeather.Snow;var mainModule=weatherParticles.main;
+mainModule.maxParticles=Settings.quality==0?180:320;
+mainModule.startLifetime=snow?6:2.5f;mainModule.startSpeed=0;mainModule.startSize=snow?.55f:.24f;
+mainModule.startColor=snow?new Color(.95f,.98f,1,.7f):new Color(.66f,.83f,.93f,.38f);
 var emission=weatherParticles.emission;emission.rateOverTime=snow
 ?(Settings.quality==0?28:48):(Settings.quality==0?65:115);
 var lifetime=weatherParticles.velocityOverLifetime;lifetime.x=snow?1.1f:2.5f;

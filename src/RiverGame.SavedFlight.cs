@@ -321,17 +321,17 @@ public partial class RiverGame : MonoBehaviour {
                 if (index < 0) continue;
                 used[index] = true;
             }
-            Target t2 = targets[index];
+            Target target = targets[index];
             // Fuel targets come back at health 1 whenever they are still alive, whatever health
             // was stored.
-            t2.health = t2.fuel && snap.health > 0f ? 1f : snap.health; t2.cooldown = snap.cooldown; t2.x = snap.x; t2.z = snap.z;
-            t2.homeX = snap.home; t2.engaged = snap.engaged; t2.direction = snap.direction;
+            target.health = target.fuel && snap.health > 0f ? 1f : snap.health; target.cooldown = snap.cooldown; target.x = snap.x; target.z = snap.z;
+            target.homeX = snap.home; target.engaged = snap.engaged; target.direction = snap.direction;
             // Snapshots written without side entries infer the side start from engagement or from
             // being within SideApproach ahead of the player.
-            t2.sideStarted = snap.sideStarted || (!s.sideEntries && (snap.engaged || snap.z - s.position.z <= SideApproach(t2)));
-            if (t2.aerial && !t2.jet && t2.sideStarted && PatrolSafe(t2.x, t2.z, 5f)) t2.engaged = true;
-            if (t2.health <= 0f) { t2.tr.gameObject.SetActive(false); Destroy(t2.tr.gameObject); continue; }
-            t2.tr.position = snap.position; t2.tr.rotation = snap.rotation; t2.tr.gameObject.SetActive(!t2.aerial && !t2.balloon || t2.sideStarted); UpdateArmor(t2);
+            target.sideStarted = snap.sideStarted || (!s.sideEntries && (snap.engaged || snap.z - s.position.z <= SideApproach(target)));
+            if (target.aerial && !target.jet && target.sideStarted && PatrolSafe(target.x, target.z, 5f)) target.engaged = true;
+            if (target.health <= 0f) { target.tr.gameObject.SetActive(false); Destroy(target.tr.gameObject); continue; }
+            target.tr.position = snap.position; target.tr.rotation = snap.rotation; target.tr.gameObject.SetActive(!target.aerial && !target.balloon || target.sideStarted); UpdateArmor(target);
         }
         for (int i = 0; i < targets.Count; i++)
             if (legacy ? !used[i] && targets[i].z < player.position.z - 60f

@@ -329,13 +329,13 @@ namespace RiverStrike {
                 // that ran out mid-step is released below instead of being drawn again.
                 Vector3 previous = b.tr.position, next = previous + b.velocity * duration; b.life -= dt;
                 bool hit = false;
-                Vector2 previous2 = new Vector2(previous.x, previous.z), next2 = new Vector2(next.x, next.z);
+                Vector2 flatPrevious = new Vector2(previous.x, previous.z), flatNext = new Vector2(next.x, next.z);
                 if (b.enemy) {
                     // Hit tests use positions relative to the player, so the player's own sideways
                     // dodge during the step counts the same as the shot's travel.
                     Vector3 currentPlayer = Vector3.Lerp(previousPlayer, player.position, fraction);
-                    Vector2 playerPrevious = previous2 - new Vector2(previousPlayer.x, previousPlayer.z);
-                    Vector2 playerNext = next2 - new Vector2(currentPlayer.x, currentPlayer.z);
+                    Vector2 playerPrevious = flatPrevious - new Vector2(previousPlayer.x, previousPlayer.z);
+                    Vector2 playerNext = flatNext - new Vector2(currentPlayer.x, currentPlayer.z);
                     if (EnemyShotHitTime(playerPrevious, playerNext, b) <= 1f) {
                         Damage(L("Düşman ateşi", "Enemy fire")); hit = true;
                     }
@@ -343,8 +343,8 @@ namespace RiverStrike {
                     Target nearest = null; float nearestT = Mathf.Infinity;
                     foreach (Target t in targets) {
                         if (!t.tr || t.health <= 0f || (t.fuel && !b.manualFuel)) continue;
-                        float tt = TargetShotHitTime(t, previous2, next2, fraction, b.tr.localScale);
-                        if (tt < nearestT) { nearestT = tt; nearest = t; }
+                        float hitTime = TargetShotHitTime(t, flatPrevious, flatNext, fraction, b.tr.localScale);
+                        if (hitTime < nearestT) { nearestT = hitTime; nearest = t; }
                     }
                     float bridgeT = Mathf.Infinity;
                     // Only shots moving forward that reach the ±2 band around the bridge are
@@ -394,7 +394,7 @@ namespace RiverStrike {
             // Only targets moved this step (flagged in UpdateTargets) add sweep motion. Others are
             // treated as still.
             Vector3 motion = t.movedForShots ? t.tr.position - t.shotPrevious : Vector3.zero;
-            Vector2 motion2 = new Vector2(motion.x, motion.z);
+            Vector2 flatMotion = new Vector2(motion.x, motion.z);
             if (t.shotRenderers == null) return best;
             for (int i = 0; i < t.shotRenderers.Length; i++) {
                 MeshRenderer r = t.shotRenderers[i];
@@ -409,8 +409,8 @@ namespace RiverStrike {
                     // The start point adds back the full motion of this step and the end point
                     // adds back the unused part. In effect the box is swept from its previous
                     // position to its position at this fraction of the step.
-                    float hit = RiverShotRules.HitTime(from - center + motion2,
-                        to - center + motion2 * (1f - fraction), size);
+                    float hit = RiverShotRules.HitTime(from - center + flatMotion,
+                        to - center + flatMotion * (1f - fraction), size);
                     if (hit < best) best = hit;
                 }
             }
@@ -493,8 +493,8 @@ namespace RiverStrike {
                     DestroyTarget(t, true);
             // A bomb does 3 bridge damage on mobile and 14 otherwise. The bridge point is clamped
             // to its span plus 5, so the blast uses the closest point of the bridge.
-            int d = RiverMobile.Active ? 3 : 14;
-            if (RiverContactRules.InBlast(new Vector3(Mathf.Clamp(player.position.x, RiverRoute.Center(Mission.Bridge) - RiverRoute.Width(Mission.Bridge) - 5f, RiverRoute.Center(Mission.Bridge) + RiverRoute.Width(Mission.Bridge) + 5f), 0, Mission.Bridge), player.position)) HitBridge(d);
+            int damage = RiverMobile.Active ? 3 : 14;
+            if (RiverContactRules.InBlast(new Vector3(Mathf.Clamp(player.position.x, RiverRoute.Center(Mission.Bridge) - RiverRoute.Width(Mission.Bridge) - 5f, RiverRoute.Center(Mission.Bridge) + RiverRoute.Width(Mission.Bridge) + 5f), 0, Mission.Bridge), player.position)) HitBridge(damage);
             effects.Burst(player.position + Vector3.forward * 25f, true);
             effects.BlastRing(player.position, marking);
         }
@@ -571,9 +571,9 @@ namespace RiverStrike {
                 Vector3 p = Vector3.Lerp(a, b, i / (float)steps);
                 for (int part = 0; part < 5; part++) {
                     float px = p.x + (part == 1 ? -1.4f : (part == 2 ? 1.4f : 0f));
-                    float py = p.z + (part == 3 ? -1.7f : (part == 4 ? 1.7f : 0f));
-                    if (RiverRoute.Height(px, py) >= p.y - 0.7f)
-                        return RiverRoute.Island(px, py) >= p.y - 0.7f ? 2 : 1;
+                    float pz = p.z + (part == 3 ? -1.7f : (part == 4 ? 1.7f : 0f));
+                    if (RiverRoute.Height(px, pz) >= p.y - 0.7f)
+                        return RiverRoute.Island(px, pz) >= p.y - 0.7f ? 2 : 1;
                 }
             }
             return 0;

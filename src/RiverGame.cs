@@ -428,14 +428,14 @@ public partial class RiverGame : MonoBehaviour {
             // 35 candidate lanes from -0.85 to 0.85 of the half-width, in 0.05 steps.
             for (int c = -17; c <= 17; c++) {
                 float lane = c * .05f, px = player.position.x, pz = Distance,
-                      lane_v = lateralSpeed, rawScore = Mathf.Abs(lane - chosenLane) * .3f;
+                      laneSpeed = lateralSpeed, rawScore = Mathf.Abs(lane - chosenLane) * .3f;
                 // Each lane is simulated for 30 steps of 0.1 s, mirroring the steering response
                 // below.
                 for (int s = 1; s <= 30; s++) {
-                    float tgt = RiverRoute.Center(pz + 10) + RiverRoute.Width(pz + 10) * lane;
-                    lane_v = Mathf.MoveTowards(lane_v, Mathf.Clamp((tgt - px) * .45f, -1f, 1f) * 25f,
+                    float laneX = RiverRoute.Center(pz + 10) + RiverRoute.Width(pz + 10) * lane;
+                    laneSpeed = Mathf.MoveTowards(laneSpeed, Mathf.Clamp((laneX - px) * .45f, -1f, 1f) * 25f,
                         16f);
-                    px += lane_v * .1f; pz += Speed * .1f;
+                    px += laneSpeed * .1f; pz += Speed * .1f;
                     float clearance = RiverRoute.Width(pz) - Mathf.Abs(px - RiverRoute.Center(pz));
                     if (clearance <= 3.5f || RiverRoute.Island(px, pz) >= -.7f ||
                         RiverRoute.Island(px - 2.5f, pz) >= -.7f || RiverRoute.Island(px + 2.5f, pz) >= -.7f)

@@ -9,13 +9,13 @@ public static class RiverMeshLod
     public static Mesh Simplify(Mesh source,float cell)
     {
         var index=new Dictionary<Vector3Int,int>();var vertices=new List<Vector3>();var triangles=new List<int>();
-        var source_vertices=source.vertices;var map=new int[source_vertices.Length];
-        for(int i=0;i<source_vertices.Length;i++)
+        var sourceVertices=source.vertices;var map=new int[sourceVertices.Length];
+        for(int i=0;i<sourceVertices.Length;i++)
         {
             // Vertices are snapped to a grid of size cell, and all vertices in the same cell merge
             // into the first one seen; with cell 2, (3.1,0,0.9) rounds to key (2,0,0).
-            var key=Vector3Int.RoundToInt(source_vertices[i]/cell);
-            if(!index.TryGetValue(key,out int found)){found=vertices.Count;index.Add(key,found);vertices.Add(source_vertices[i]);}
+            var key=Vector3Int.RoundToInt(sourceVertices[i]/cell);
+            if(!index.TryGetValue(key,out int found)){found=vertices.Count;index.Add(key,found);vertices.Add(sourceVertices[i]);}
             map[i]=found;
         }
         int[] original=source.triangles;

@@ -41,7 +41,7 @@ namespace RiverStrike
             if (screen.z <= 0) return;
             // Converts from screen space, where y points up, to GUI space, and undoes any GUI
             // scaling.
-            Vector2 point = (Vector2)GUI.matrix.inverse.MultiplyPoint3x4(
+            Vector2 point = GUI.matrix.inverse.MultiplyPoint3x4(
                 new Vector3(screen.x, Screen.height - screen.y, 0));
             // The arrow points toward the side where the river centre projects.
             float direction = game.flightCamera.WorldToScreenPoint(riverCenter).x < screen.x ? -1 : 1;

@@ -17,7 +17,7 @@ if (dot >= 0 || incoming.sqrMagnitude < .001f) continue; float time = -dot / inc
 // in squared distance.
 if (time <= b.life && (relative + incoming * time).sqrMagnitude <= 196f) n++; } return n; }
 void UpdateEnemyFire(Target t, float dz, float dt) {
-bool live = dz > 12 && dz < 100; float spacing = UnityEngine.Mathf.Lerp(.9f, .55f, CampaignBalanceProgress);
+bool live = dz > 12 && dz < 100; float spacing = Mathf.Lerp(.9f, .55f, CampaignBalanceProgress);
 if (narrowIslandFire) spacing = Mathf.Max(spacing, .8f);
 // The warning shows while the cooldown is below the spacing, so it lights up shortly before a
 // shot. The cooldown stops at -.01, so it does not keep falling while a shot is held back.
@@ -28,7 +28,7 @@ if (t.warning) t.warning.gameObject.SetActive(live && t.cooldown < spacing); if 
 if (narrowShotDelay > 0 || dz < (27 * Difficulty + Mathf.Max(0, Speed)) * .65f || IncomingEnemyShots() >= ((narrowIslandFire || CampaignLevel <= 20) ? 2 : 3)) return;
 // One shared delay spaces shots across all enemies. It starts at 1.1 s and shrinks to .6 s by
 // level 100.
-narrowShotDelay = narrowIslandFire ? NarrowShotSpacing : UnityEngine.Mathf.Lerp(1.1f, .6f, CampaignBalanceProgress);
+narrowShotDelay = narrowIslandFire ? NarrowShotSpacing : Mathf.Lerp(1.1f, .6f, CampaignBalanceProgress);
 // Aircraft fire from their body; ground targets fire from a fixed height of 7 at their logical
 // position.
 Vector3 origin = t.aerial ? t.tr.position : new Vector3(t.x, 7, t.z);

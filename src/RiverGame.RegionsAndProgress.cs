@@ -187,7 +187,7 @@ weatherParticles=weatherRoot.AddComponent<ParticleSystem>();
 // changed while the system is playing.
 weatherParticles.Stop(true,ParticleSystemStopBehavior.StopEmittingAndClear);
 var renderer=weatherRoot.GetComponent<ParticleSystemRenderer>();renderer.sharedMaterial=weatherMaterial;
-renderer.shadowCastingMode=UnityEngine.Rendering.ShadowCastingMode.Off;renderer.receiveShadows=false;
+renderer.shadowCastingMode=ShadowCastingMode.Off;renderer.receiveShadows=false;
 var main=weatherParticles.main;main.maxParticles=180;main.playOnAwake=false;main.loop=true;
 main.simulationSpace=ParticleSystemSimulationSpace.World;main.cullingMode=ParticleSystemCullingMode.PauseAndCatchup;
 var shape=weatherParticles.shape;shape.shapeType=ParticleSystemShapeType.Box;shape.scale=new Vector3(155,10,190);

@@ -234,15 +234,15 @@ public partial class RiverGame : MonoBehaviour {
             simulation = simulationTime, protection = invulnerable, crash = crashTime, respawn = respawnDistance, fire = fireCooldown, position = player.position,
             ended = Lives <= 0 || State == FlightState.Lost };
         if (birdFlights != null) { s.birds = new BirdFlight[birdFlights.Length]; for (int i = 0; i < birdFlights.Length; i++) s.birds[i] = birdFlights[i].Copy(); }
-        var ts = new System.Collections.Generic.List<TargetSnapshot>();
+        var ts = new List<TargetSnapshot>();
         foreach (Target t in targets) ts.Add(new TargetSnapshot { health = t.health, cooldown = t.cooldown, x = t.x, z = t.z, home = t.homeX,
             position = t.tr ? t.tr.position : new Vector3(t.x, 7f, t.z), rotation = t.tr ? t.tr.rotation : Quaternion.identity, engaged = t.engaged, sideStarted = t.sideStarted, direction = t.direction });
         s.targets = ts.ToArray();
-        var bs = new System.Collections.Generic.List<ShotSnapshot>();
+        var bs = new List<ShotSnapshot>();
         foreach (Bullet b in bullets) bs.Add(new ShotSnapshot { position = b.tr.position, velocity = b.velocity, life = b.life,
             enemy = b.enemy, manualFuel = b.manualFuel, steerable = b.steerable });
         s.shots = bs.ToArray();
-        var artilleryShots = new System.Collections.Generic.List<ArtillerySnapshot>();
+        var artilleryShots = new List<ArtillerySnapshot>();
         foreach (Artillery a in artillery) artilleryShots.Add(new ArtillerySnapshot { from = a.from, target = a.target, age = a.age, duration = a.duration, impacted = a.impacted });
         s.shells = artilleryShots.ToArray();
         return s;

@@ -444,12 +444,10 @@ namespace RiverStrike
             {
                 // Both hangars stand 70 m before the bridge, 12 m past the river width on each
                 // bank.
-                float hangarStart = Mission.Bridge - 70f;
-                float z = hangarStart;
-                float center = RiverRoute.Center(z);
-                float x = center + side * (RiverRoute.Width(z) + 12f);
+                float z = Mission.Bridge - 70f;
+                float x = RiverRoute.Center(z) + side * (RiverRoute.Width(z) + 12f);
                 float y = RiverRoute.Height(x, z);
-                CreateShoreHangar(x, y, Mission.Bridge - 70f);
+                CreateShoreHangar(x, y, z);
             }
         }
         void CreateShoreHangar(float x, float y, float z)

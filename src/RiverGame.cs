@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Random = UnityEngine.Random;
-using Quaternion = UnityEngine.Quaternion;
-using UColor = UnityEngine.Color;
 
 namespace RiverStrike {
 
@@ -65,8 +63,8 @@ public partial class RiverGame : MonoBehaviour {
     bool returningToRiver;
     Quaternion oldSunRotation, newSunRotation;
     float oldSunIntensity, newSunIntensity;
-    UColor oldEquator, newEquator, oldGround, newGround, oldSky, newSky;
-    UColor oldSun, newSun, oldAmbient, newAmbient;
+    Color oldEquator, newEquator, oldGround, newGround, oldSky, newSky;
+    Color oldSun, newSun, oldAmbient, newAmbient;
     ParticleSystem weatherParticles;
     Material weatherMaterial;
     Light regionSun;

@@ -18,7 +18,7 @@ if (dot >= 0 || incoming.sqrMagnitude < .001f) continue; float time = -dot / inc
 if (time <= b.life && (relative + incoming * time).sqrMagnitude <= 196f) n++; } return n; }
 void UpdateEnemyFire(Target t, float dz, float dt) {
 bool live = dz > 12 && dz < 100; float spacing = Mathf.Lerp(.9f, .55f, CampaignBalanceProgress);
-if (narrowIslandFire) spacing = Mathf.Max(spacing, .8f);
+if (narrowIslandFire) spacing = Mathf.Max(spacing, NarrowWarningTime);
 // The warning shows while the cooldown is below the spacing, so it lights up shortly before a
 // shot. The cooldown stops at -.01, so it does not keep falling while a shot is held back.
 if (t.warning) t.warning.gameObject.SetActive(live && t.cooldown < spacing); if (!live) return; t.cooldown = Mathf.Max(-.01f, t.cooldown - dt); if (t.cooldown >= 0) return;
@@ -221,8 +221,8 @@ for (int i = artillery.Count - 1; i >= 0; i--) { Artillery a = artillery[i]; a.a
  for (int s = 0; s <= 48; s++) { float ang = s * Mathf.PI * 2 / 48; a.marker.SetPosition(s, new Vector3(a.target.x + Mathf.Cos(ang) * radius, markY, a.target.z + Mathf.Sin(ang) * radius)); }
  // For .8 s after impact, the player's movement this frame is tested against the blast circle, so
  // a fast pass through it still counts as a hit.
- if (a.impacted && a.age < a.duration + .8f && SegmentDistance(new Vector2(a.target.x, a.target.z), new Vector2(previous.x, previous.z), new Vector2(player.position.x, Distance)) < radius) Damage(L("Tank topu patlaması", "Tank shell blast"));
- if (a.age >= a.duration + .8f) { Destroy(a.shell.gameObject); Destroy(a.marker.gameObject); artillery.RemoveAt(i); } } }
+ if (a.impacted && a.age < a.duration + ArtilleryBlastTime && SegmentDistance(new Vector2(a.target.x, a.target.z), new Vector2(previous.x, previous.z), new Vector2(player.position.x, Distance)) < radius) Damage(L("Tank topu patlaması", "Tank shell blast"));
+ if (a.age >= a.duration + ArtilleryBlastTime) { Destroy(a.shell.gameObject); Destroy(a.marker.gameObject); artillery.RemoveAt(i); } } }
 void ClearArtillery() { foreach (var a in artillery) { if (a.shell) Destroy(a.shell.gameObject); if (a.marker) Destroy(a.marker.gameObject); } artillery.Clear(); }
 public bool ContinuationReady => preparedRoot;
 /// <summary>

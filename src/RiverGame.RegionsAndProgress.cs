@@ -381,6 +381,6 @@ public int StreamSectorCount=>streamSectors.Count;
 /// Only sectors at stage 2 or above count toward the horizon, each reaching 140 past its start.
 /// With no such sectors the value is float.MinValue.
 /// </summary>
-public float StreamHorizon{get{float h=float.MinValue;foreach(var s in streamSectors)if(s.stage>=2)h=Mathf.Max(h,s.start+140);return h;}}
+public float StreamHorizon{get{float h=float.MinValue;foreach(var s in streamSectors)if(s.stage>=2)h=Mathf.Max(h,s.start+RiverEnvironment.ChunkLength);return h;}}
 }
 }

@@ -38,7 +38,7 @@ public partial class RiverGame:MonoBehaviour {
         // sector holding Distance-180 up to Distance+700. For Distance 500 the first start is
         // floor(320/140)*140 = 280, so sectors 280..1120 are built, each run through all three
         // stages before play begins.
-        for(float start=Mathf.Floor((Distance-180f)/140f)*140f;start<=Distance+700f;start+=140f){
+        for(float start=Mathf.Floor((Distance-180f)/RiverEnvironment.ChunkLength)*RiverEnvironment.ChunkLength;start<=Distance+700f;start+=RiverEnvironment.ChunkLength){
             var sector=NewSector(start);
             while(sector.stage<3)BuildSector(sector);
         }
@@ -87,14 +87,14 @@ public partial class RiverGame:MonoBehaviour {
         if(!streamTemplate||State!=FlightState.Flying)return;
         // A sector is dropped once its far end lies more than 220 units behind the aircraft;
         // iterating backwards keeps indices valid during RemoveAt.
-        for(int i=streamSectors.Count-1;i>=0;i--)if(streamSectors[i].start+140f<Distance-220f){DestroySector(streamSectors[i]);streamSectors.RemoveAt(i);}
+        for(int i=streamSectors.Count-1;i>=0;i--)if(streamSectors[i].start+RiverEnvironment.ChunkLength<Distance-220f){DestroySector(streamSectors[i]);streamSectors.RemoveAt(i);}
         // At most one build stage runs per frame, and unfinished sectors go first, so the
         // per-frame cost stays bounded.
         foreach(var sector in streamSectors)if(sector.stage<3){BuildSector(sector,true);return;}
         // With no sectors left, the start falls back to the same 140-aligned formula as
         // StartStream; otherwise the next start follows the furthest sector's end.
-        float next=streamSectors.Count==0?Mathf.Floor((Distance-180f)/140f)*140f:float.MinValue;
-        foreach(var sector in streamSectors)next=Mathf.Max(next,sector.start+140f);
+        float next=streamSectors.Count==0?Mathf.Floor((Distance-180f)/RiverEnvironment.ChunkLength)*RiverEnvironment.ChunkLength:float.MinValue;
+        foreach(var sector in streamSectors)next=Mathf.Max(next,sector.start+RiverEnvironment.ChunkLength);
         // Only one new sector is started per frame, and only while coverage reaches less than 700
         // units ahead.
         if(next<Distance+700f)BuildSector(NewSector(next),true);

@@ -125,14 +125,14 @@ if (flightCamera.WorldToViewportPoint(new Vector3(flightCamera.transform.positio
 // Traffic already left far behind is retired instead of being placed beside the player.
 if (t.z - Distance < -60) { t.health = 0; t.tr.gameObject.SetActive(false); return false; }
 // The aircraft starts just beyond the screen edge on the side opposite its travel direction.
-t.x = SideFlightEdge(t.z, 7, -t.direction, NarrowChannelWidth);
+t.x = SideFlightEdge(t.z, 7, -t.direction);
 float flightHeight = Mathf.Max(7, RiverRoute.Height(t.x, t.z) + 8); t.tr.position = new Vector3(t.x, flightHeight, t.z); t.shotPrevious = t.tr.position; t.sideStarted = true; t.tr.gameObject.SetActive(true); return true; }
 static float SideFlightHeight(Target t, float dt) { float floor = Mathf.Max(7, RiverRoute.Height(t.x, t.z) + 8); return Mathf.Max(floor, Mathf.MoveTowards(t.tr.position.y, floor, dt * 12)); }
 bool RetireSideFlight(Target t, bool crossing) {
 Vector3 viewport = flightCamera.WorldToViewportPoint(t.tr.position);
 // A crossing aircraft is retired once it passes the far screen edge, but only after it has
 // engaged.
-bool leftChannel = crossing && t.engaged && t.direction * (t.x - SideFlightEdge(t.z, t.tr.position.y, t.direction, NarrowChannelWidth)) > 0;
+bool leftChannel = crossing && t.engaged && t.direction * (t.x - SideFlightEdge(t.z, t.tr.position.y, t.direction)) > 0;
 if (!leftChannel && !(t.z < Distance && viewport.y < -.12f)) return false;
 t.health = 0; t.tr.gameObject.SetActive(false); return true; }
 void SpawnAirPatrols() {

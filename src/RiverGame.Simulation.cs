@@ -49,9 +49,9 @@ namespace RiverStrike
             {
                 // Near-zero strength hides the sheet instead of drawing an invisible quad.
                 mistSheet.gameObject.SetActive(strength > 0.001f);
-                // At 22 m/s the mist begins 66 m plus the narrow channel width ahead of the route
-                // distance. The sheet centre sits 300 m beyond that.
-                float start = Distance + Speed * 3f + NarrowChannelWidth;
+                // At 22 m/s the mist begins 66 + 20 = 86 m ahead of the route distance.
+                // The sheet centre sits 300 m beyond that.
+                float start = Distance + Speed * 3f + 20f;
                 mistSheet.position = new Vector3(
                     RiverRoute.Center(Distance + 120f), 12f, start + 300f);
                 mistMaterial.SetFloat("_Start", start);
@@ -65,7 +65,7 @@ namespace RiverStrike
             // aircraft, plus 12 m. Stronger fog pulls the minimum toward 100 m.
             RenderSettings.fogStartDistance = Mathf.Max(
                 Vector3.Dot(player.position + Vector3.forward *
-                    (Speed * 3f + NarrowChannelWidth) - flightCamera.transform.position,
+                    (Speed * 3f + 20f) - flightCamera.transform.position,
                     flightCamera.transform.forward) + 12f,
                 Mathf.Lerp(nearBefore, 100f, strength));
             // The fog end stays at least 85 m beyond the start, however strong the fog.

@@ -70,7 +70,7 @@ namespace RiverStrike {
             if (lowFlightShadow) lowFlightShadow.Render(visual.position,
                 !IsCrashing && State != FlightState.Lost, mobile);
             if (flightEffects) flightEffects.Render(State == FlightState.Flying && !IsCrashing,
-                State == FlightState.Paused, lateralSpeed / NarrowChannelWidth,
+                State == FlightState.Paused, lateralSpeed / 20f,
                 Mathf.Clamp((Speed - NeutralSpeed) / 6f, -1f, 1f),
                 Settings.quality, frameDt);
         }
@@ -153,7 +153,7 @@ namespace RiverStrike {
                         t.homeX += RiverRoute.Center(t.z) - RiverRoute.Center(previousZ);
                         if (!t.engaged) {
                             float previous = t.x;
-                            t.x = Mathf.MoveTowards(t.x, t.homeX, dt * NarrowChannelWidth * Difficulty);
+                            t.x = Mathf.MoveTowards(t.x, t.homeX, dt * 20f * Difficulty);
                             t.tr.position = new Vector3(t.x, SideFlightHeight(t, dt), t.z);
                             TurnHelicopter(t, t.x - previous, dt);
                             if (PatrolSafe(t.x, t.z, 5f)) t.engaged = true;

@@ -113,8 +113,8 @@ public partial class RiverGame : MonoBehaviour {
                 // The flock starts 22 units past the trigger and flies toward the player at 8.8
                 // units per second.
                 flight.z = trigger + 22f;
-                flight.startX = SideFlightEdge(flight.z, 13f, side, NarrowChannelWidth);
-                flight.endX = SideFlightEdge(flight.z, 13f, -side, NarrowChannelWidth);
+                flight.startX = SideFlightEdge(flight.z, 13f, side);
+                flight.endX = SideFlightEdge(flight.z, 13f, -side);
                 // The shore point lies 7 units beyond the bank on the flight's own side; weaving
                 // birds reach it at mid-phase and return.
                 flight.shoreX = RiverRoute.Center(flight.z) + side * (RiverRoute.Width(flight.z) + 7f);
@@ -127,7 +127,7 @@ public partial class RiverGame : MonoBehaviour {
             // A flight ends only after its five-second phase, once it has passed the exit edge or
             // dropped below the bottom of the camera view.
             if (flight.age >= 5f &&
-                (wingSide * (p.x - SideFlightEdge(p.z, p.y, wingSide, NarrowChannelWidth)) >= 0f ||
+                (wingSide * (p.x - SideFlightEdge(p.z, p.y, wingSide)) >= 0f ||
                  flightCamera.WorldToViewportPoint(p).y < -.12f)) flight.finished = true;
         }
     }

@@ -44,9 +44,9 @@ namespace RiverStrike
         {
             if (!ring)
             {
-                var gameObject = new GameObject("Bomb radius"); gameObject.transform.SetParent(transform);
+                var ringObject = new GameObject("Bomb radius"); ringObject.transform.SetParent(transform);
                 // 65 points for 64 segments; the last point repeats the first to close the loop.
-                ring = gameObject.AddComponent<LineRenderer>(); ring.positionCount = 65; ring.startWidth = ring.endWidth = 0.25f;
+                ring = ringObject.AddComponent<LineRenderer>(); ring.positionCount = 65; ring.startWidth = ring.endWidth = 0.25f;
             }
             ring.gameObject.SetActive(true); ring.sharedMaterial = mat; ringTime = 0.6f;
             for (int i = 0; i <= 64; i++)

@@ -180,7 +180,7 @@ namespace RiverStrike {
                         if (t.aerial) TurnHelicopter(t, t.x - previous, dt);
                     }
                     if (t.rotor) t.rotor.Rotate(Vector3.up, 1200f * dt, Space.Self);
-                    float ahead = t.z - Distance; UpdateEnemyFire(t, ahead, dt);
+                    UpdateEnemyFire(t, t.z - Distance, dt);
                 }
             }
         }

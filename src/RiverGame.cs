@@ -290,8 +290,7 @@ public partial class RiverGame : MonoBehaviour {
             float cycle = (float)(Math.Floor((Distance + worldDistanceOffset + i * 135f) / 420f) * 420f + 210f - i * 110f - worldDistanceOffset);
             float x = RiverRoute.Center(cycle) + (float)Math.Sin((cycle + worldDistanceOffset) * .017 + i) * 45f +
                       Mathf.Sin(simulationTime * .035f + i) * 8f;
-            Vector3 cloudPosition = new Vector3(x, 18f, cycle);
-            cloudPatches[i].position = cloudPosition;
+            cloudPatches[i].position = new Vector3(x, 18f, cycle);
             cloudShadows[i].position = new Vector3(x + 6f, .17f, cycle - 3f);
             // Clouds are shown from 60 behind to 170 ahead of the player.
             bool visible = cycle - Distance > -60f && cycle - Distance < 170f;

@@ -17,8 +17,8 @@ public sealed class RiverLowFlightShadow : MonoBehaviour {
         // script afterwards.
         mesh=new Mesh{name="Low flight silhouette"};mesh.vertices=vertices;mesh.triangles=triangles;mesh.RecalculateBounds();mesh.UploadMeshData(true);
         material=new Material(Resources.Load<Shader>("RivunoxFlightShadow"));
-        var render=new GameObject("Low flight water shadow");silhouette=render.transform;silhouette.SetParent(transform,false);
-        render.AddComponent<MeshFilter>().sharedMesh=mesh;var renderer=render.AddComponent<MeshRenderer>();renderer.sharedMaterial=material;
+        var shadowObject=new GameObject("Low flight water shadow");silhouette=shadowObject.transform;silhouette.SetParent(transform,false);
+        shadowObject.AddComponent<MeshFilter>().sharedMesh=mesh;var renderer=shadowObject.AddComponent<MeshRenderer>();renderer.sharedMaterial=material;
         renderer.shadowCastingMode=ShadowCastingMode.Off;renderer.receiveShadows=false;
     }
     public void Render(Vector3 position,bool visible,bool mobile){

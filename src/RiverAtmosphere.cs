@@ -294,7 +294,7 @@ namespace RiverStrike
         {
             // Gaps that are NaN, infinite or longer than 0.25 s drop the backlog and run no step.
             // This avoids a burst of catch-up steps after a stall.
-            if (System.Double.IsNaN(elapsed) || System.Double.IsInfinity(elapsed) || elapsed > .25d) { Reset(); return false; }
+            if (double.IsNaN(elapsed) || double.IsInfinity(elapsed) || elapsed > .25d) { Reset(); return false; }
             accumulator += System.Math.Max(0, elapsed);
             // The 1e-8 tolerance lets an accumulator of 0.0166666 still count as one full step
             // despite rounding.
